@@ -1,0 +1,52 @@
+using UnityEngine;
+
+/// <summary>
+/// Alternates between two targets every interval seconds, following the head, for duration seconds.
+/// </summary>
+public class SaccadeScenario : ScenarioWithInstructionsBase {
+    [SerializeField] private GameObject target1;
+    [SerializeField] private GameObject target2;
+    [SerializeField] private float duration = 10.0f;
+    [SerializeField] private float interval = 2.0f;
+
+    private float _startTime;
+
+    private ulong _targetColliderId;
+
+    protected override void Awake() {
+        base.Awake();
+
+        target1.gameObject.SetActive(false);
+        target2.gameObject.SetActive(false);
+
+        // Only target1's collider id is recorded, so ground truth names target1 even while target2
+        // is shown.
+        _targetColliderId = (ulong) target1.GetComponent<Collider>().GetInstanceID();
+    }
+
+    protected override void OnScenarioStarting() {
+        _startTime = Time.time;
+    }
+
+    protected override bool Tick() {
+        var h = Tobii.XR.CameraHelper.GetCameraTransform();
+        // The rig is snapped to the head each tick so the targets stay fixed relative to the view.
+        transform.position = h.position;
+        transform.rotation = h.rotation;
+
+        var t = Time.time - _startTime;
+        if (t >= duration) return false;
+
+        var i = (int) (t / interval);
+        // Even slices show target1 and odd slices show target2. With interval 2, t=3 gives i=1, so
+        // target2 is shown.
+        var hit1 = i % 2 == 0;
+
+        target1.SetActive(hit1);
+        target2.SetActive(!hit1);
+
+        AddGroundTruth(_targetColliderId, 1.0f);
+
+        return true;
+    }
+}
