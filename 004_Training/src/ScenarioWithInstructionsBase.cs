@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Ocumen.Piglet;
 using Tobii.Ocumen.Recording;
 using Tobii.XR;
 using Unity.Jobs;
@@ -64,7 +65,7 @@ public abstract class ScenarioWithInstructionsBase : MonoBehaviour, IScenario {
                 // Tick returns false.
                 _recorder = null;
                 if (recordWhenStandalone) {
-                    var recorders = new System.Collections.Generic.List<IRecorder>();
+                    var recorders = new System.Collections.Generic.List<IRecorder>(gameObject.GetComponents<RecorderBase>().Where(x => x.enabled));
                     _recorder = new RecordingManager();
                     var currentOutputFile = Path.Combine(Application.persistentDataPath,
                         $"{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.ocumen");
@@ -117,7 +118,14 @@ public abstract class ScenarioWithInstructionsBase : MonoBehaviour, IScenario {
         _inputSimulated = true;
     }
 
-    protected void AddGroundTruth(ulong colliderId, float groundTruth) {
+    protected unsafe void AddGroundTruth(ulong colliderId, float groundTruth) {
+        if (_recorder?.Writer == null) return;
+        _recorder.Writer.GenericDescriptor(new DescriptorRequestFFI {
+            cls = GetType().Name, prop = "GroundTruth", entity_id = colliderId, user = UnassignedUserId, len = 1,
+            well_known_type = WellKnownType.F32
+        }, out var descriptor);
+        var times = new[] {SystemTimestamp.From(TobiiXR.Advanced.GetSystemTimestamp())};
+        _recorder.Writer.GenericData(descriptor, times, (IntPtr) (&groundTruth));
     }
 
     private void ShowProgressIndicator() {

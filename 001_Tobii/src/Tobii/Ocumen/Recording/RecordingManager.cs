@@ -13,6 +13,7 @@ namespace Tobii.Ocumen.Recording
     public class RecordingManager
     {
         public string FilePath { get; private set; }
+        public WorldWriter Writer => _recording;
 
         readonly List<(MonoBehaviour behavior, Coroutine coroutine)> _startedCoroutines = new List<(MonoBehaviour owner, Coroutine coroutine)>();
         readonly List<IRecorder> _recorders = new List<IRecorder>();

@@ -76,11 +76,11 @@ namespace Tobii.XR.Common
     }
 
     /// <summary>
-    /// Numeric codes come from the native SDK; Ok must stay 0.
+    /// Numeric codes come from the native SDK; Success must stay 0.
     /// </summary>
     public enum Error
     {
-        Ok = 0,
+        Success = 0,
         NullPointerPassed = 1,
         Panic = 2,
         Error = 3

@@ -144,7 +144,7 @@ namespace Tobii.Focus.Training {
         private async Task WithNewRecording(Func<RecordingManager, Task> fn, CancellationToken cancellationToken) {
             var recorder = new RecordingManager();
 
-            var recorders = new List<IRecorder>();
+            var recorders = new List<IRecorder>(gameObject.GetComponents<RecorderBase>().Where(x => x.enabled));
 
             var currentOutputFile = Path.Combine(Application.persistentDataPath,
                 $"{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.ocumen");
