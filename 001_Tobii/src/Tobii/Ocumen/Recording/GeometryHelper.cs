@@ -1,3 +1,4 @@
+using System;
 using Ocumen.Piglet;
 using Tobii.XR.Common;
 using UnityEngine;

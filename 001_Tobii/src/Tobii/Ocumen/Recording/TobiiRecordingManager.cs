@@ -78,7 +78,7 @@ namespace Tobii.Ocumen.Recording
             Interop.process_log_messages(OnLogMessage);
         }
 
-        [MonoPInvokeCallback(typeof(Ocumen.Piglet.LogCallback))]
+        [MonoPInvokeCallback(typeof(global::Ocumen.Piglet.LogCallback))]
         private static void OnLogMessage(LogMessage message)
         {
             var formattedMessage = $"{message.file}:{message.line} - {message.message}";
