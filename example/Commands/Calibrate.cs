@@ -1,0 +1,4 @@
+static class CalibrateCommand
+{
+    public static int Run(string[] args) => throw new System.NotImplementedException();
+}

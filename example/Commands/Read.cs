@@ -1,0 +1,4 @@
+static class ReadCommand
+{
+    public static int Run(string[] args) => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void CalibrationInfo(string[] args) => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void CollectGaze(string[] args) => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void Scenario(string[] args) => throw new System.NotImplementedException();
+}
