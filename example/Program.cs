@@ -43,7 +43,7 @@ static class Program
         return 0;
     }
 
-    static void Execute(string[] words)
+    internal static void Execute(string[] words)
     {
         if (words.Length == 0) return;
         var rest = string.Join(" ", words.Skip(1));
@@ -76,7 +76,7 @@ static class Program
     /// <summary>
     /// An object by its hierarchy path, "Root/Child/Grandchild", in any loaded scene.
     /// </summary>
-    static GameObject Find(string path)
+    internal static GameObject Find(string path)
     {
         var slash = path.IndexOf('/');
         var rootName = slash < 0 ? path : path.Substring(0, slash);
