@@ -94,6 +94,7 @@ namespace UnityEngine
             Phase = 0;
             Resources.Cache.Clear();
             PlayerPrefs.Forget();
+            Random.InitState(0);
             lock (LogLines) LogLines.Clear();
         }
 
