@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void BlinkScenario() => throw new System.NotImplementedException();
+}

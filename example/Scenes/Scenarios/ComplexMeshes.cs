@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void ComplexMeshesScenario() => throw new System.NotImplementedException();
+}

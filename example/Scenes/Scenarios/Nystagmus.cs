@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void NystagmusScenario() => throw new System.NotImplementedException();
+}

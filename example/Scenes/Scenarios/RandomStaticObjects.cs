@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void RandomStaticObjectsScenario() => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void SaccadeScenario() => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void SmoothPursuitScenario() => throw new System.NotImplementedException();
+}

@@ -1,0 +1,4 @@
+static partial class Scenes
+{
+    static void VeryShortScenario() => throw new System.NotImplementedException();
+}
