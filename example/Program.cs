@@ -83,10 +83,25 @@ static class Program
         for (var i = 0; i < SceneManager.sceneCount; i++)
             foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects().Where(x => x.name == rootName))
             {
-                var found = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+                var found = slash < 0 ? root.transform : Descend(root.transform, path.Substring(slash + 1));
                 if (found != null) return found.gameObject;
             }
         throw new ArgumentException($"no object at '{path}'");
+    }
+
+    /// <summary>
+    /// A child by name, else the child that shows that text (rows made from one prefab share a name).
+    /// </summary>
+    static Transform Descend(Transform t, string path)
+    {
+        foreach (var name in path.Split('/'))
+        {
+            var next = t.Find(name);
+            for (var i = 0; next == null && i < t.childCount; i++)
+                if (t.GetChild(i).GetComponentInChildren<Text>()?.text == name) next = t.GetChild(i);
+            if ((t = next) == null) return null;
+        }
+        return t;
     }
 
     static void Show()
