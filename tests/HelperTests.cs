@@ -60,4 +60,23 @@ public class HelperTests : EngineTest
         Assert.Equal(new Vector3(0.2f, 0, 2), MathHelper.ProjectOnXYPlane(Vector3.zero, new Vector3(0.1f, 0, 1), 2));
         Assert.Equal(new Vector3(1.5f, 1, 3), MathHelper.ProjectOnXYPlane(new Vector3(1, 1, 1), new Vector3(0.5f, 0, 2), 3));
     }
+
+    [Fact]
+    public void NativeVersionsAreTheRecordingsVersionsAndTheTranslationMatrixIsColumnMajor()
+    {
+        var dir = System.IO.Directory.CreateTempSubdirectory("helper-tests").FullName;
+        var file = System.IO.Path.Combine(dir, "empty.ocumen");
+        Ocumen.Piglet.WorldWriter.FromUri(file).Dispose();
+        using (var connector = Ocumen.Piglet.WorldConnector.FromFile(file))
+        {
+            connector.AppVersion(out var app);
+            connector.StreamVersion(out var stream);
+            Assert.Equal(Ocumen.Piglet.Interop.version_piglet(), app);
+            Assert.Equal(Ocumen.Piglet.Interop.version_postal(), stream);
+            Assert.NotEqual(app, stream);
+        }
+        System.IO.Directory.Delete(dir, true);
+        Assert.Equal(Tobii.XR.Common.Matrix4f32.From(Matrix4x4.TRS(new Vector3(1, 2, 3), Quaternion.identity, Vector3.one)),
+            Ocumen.Piglet.Interop.math_matrix4_from_translation(1, 2, 3));
+    }
 }

@@ -15,9 +15,9 @@ namespace Ocumen.Piglet
     [StructLayout(LayoutKind.Sequential)]
     public struct ColliderGeometry
     {
-        InstanceID collider_id;
-        InstanceID object_id;
-        SimpleGeometry simple_geometry;
+        public InstanceID collider_id;
+        public InstanceID object_id;
+        public SimpleGeometry simple_geometry;
 
         /// <summary>
         /// Both ids go through InstanceID.From, so negative ints widen with sign extension.
