@@ -9,24 +9,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class CalibrationTests : EngineTest, IDisposable
+public class CalibrationTests : EngineTest
 {
-    readonly string _before = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "calibration-tests-" + Guid.NewGuid().ToString("N"));
-
-    public CalibrationTests()
-    {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _dir);
-        TrackerInput.Reset();  // the device reads its file from the new folder
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _before);
-        TrackerInput.Reset();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
     static IntPtr Device => ((TobiiProvider)TobiiXR.Internal.Provider).InternalHandle.Device;
 
     [Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -5,14 +7,26 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Every test drives the one engine stand-in, so each starts from a fresh engine and tracker.
+/// Every test drives the one engine stand-in, so each starts from a fresh engine and tracker, with
+/// a persistent data path of its own that is deleted afterwards.
 /// </summary>
-public abstract class EngineTest
+public abstract class EngineTest : IDisposable
 {
+    protected readonly string Dir = Directory.CreateTempSubdirectory("engine-test").FullName;
+
     protected EngineTest()
     {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Dir);
         EngineLoop.Reset();
         Tobii.XR.TrackerInput.Reset();
+    }
+
+    public virtual void Dispose()
+    {
+        EngineLoop.Quit();
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
+        Tobii.XR.TrackerInput.Reset();
+        Directory.Delete(Dir, true);
     }
 
     /// <summary>

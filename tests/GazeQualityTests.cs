@@ -15,49 +15,37 @@ public class GazeQualityTests : EngineTest
     [Fact]
     public void TriggerRunsTheDotThroughThePatternAndPRASwitchTheViews()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "gaze-quality-" + Guid.NewGuid().ToString("N"));
-        var saved = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
-        try
-        {
-            // The gaze is atan(0.05) = 2.86° right of ahead; the device is calibrated on the centre dot only.
-            Run("gaze 0.05 0 1");
-            var device = ((TobiiProvider) TobiiXR.Internal.Provider).InternalHandle.Device;
-            Interop.tobii_calibration_start(device, tobii_enabled_eye_t.TOBII_ENABLED_EYE_BOTH);
-            Interop.tobii_calibration_collect_data_3d(device, 0, 0, 2000);
-            Assert.Equal(tobii_error_t.TOBII_ERROR_NO_ERROR, Interop.tobii_calibration_compute_and_apply(device));
-            Interop.tobii_calibration_stop(device);
+        // The gaze is atan(0.05) = 2.86° right of ahead; the device is calibrated on the centre dot only.
+        Run("gaze 0.05 0 1");
+        var device = ((TobiiProvider) TobiiXR.Internal.Provider).InternalHandle.Device;
+        Interop.tobii_calibration_start(device, tobii_enabled_eye_t.TOBII_ENABLED_EYE_BOTH);
+        Interop.tobii_calibration_collect_data_3d(device, 0, 0, 2000);
+        Assert.Equal(tobii_error_t.TOBII_ERROR_NO_ERROR, Interop.tobii_calibration_compute_and_apply(device));
+        Interop.tobii_calibration_stop(device);
 
-            Scenes.Build("collect-gaze", new string[0]);
-            Run("frames 5");
-            Assert.False(Find(Calibration + "/Calibration Pivot").activeSelf);
-            Run("trigger", "frames 30");
-            Assert.Equal("Follow the blue dot", Find(Calibration + "/Message").GetComponent<TMP_Text>().text);
-            Run("frames 1600");
-            Assert.False(Find(Calibration).activeSelf);
-            Assert.Contains(Find(Quality).GetComponentsInChildren<Transform>(), t => t.name == "Gaze Point(Clone)" && t.position == new Vector3(0.1f, 0, 2));
+        Scenes.Build("collect-gaze", new string[0]);
+        Run("frames 5");
+        Assert.False(Find(Calibration + "/Calibration Pivot").activeSelf);
+        Run("trigger", "frames 30");
+        Assert.Equal("Follow the blue dot", Find(Calibration + "/Message").GetComponent<TMP_Text>().text);
+        Run("frames 1600");
+        Assert.False(Find(Calibration).activeSelf);
+        Assert.Contains(Find(Quality).GetComponentsInChildren<Transform>(), t => t.name == "Gaze Point(Clone)" && t.position == new Vector3(0.1f, 0, 2));
 
-            // Dots at the centre, then 10° right, up, left and down: 2.86°, 7.14°, 10.40°, 12.86°, 10.40° off the gaze.
-            var off = new[] {"2.86", "7.14", "10.40", "12.86", "10.40"};
-            Assert.Equal(off.Select((a, i) => $"Accuracy: {a}\n1st std dev: 0.00" + (i == 0 ? "\n\nBias: 2.86\nPrecision: 0.00" : "")), Labels());
+        // Dots at the centre, then 10° right, up, left and down: 2.86°, 7.14°, 10.40°, 12.86°, 10.40° off the gaze.
+        var off = new[] {"2.86", "7.14", "10.40", "12.86", "10.40"};
+        Assert.Equal(off.Select((a, i) => $"Accuracy: {a}\n1st std dev: 0.00" + (i == 0 ? "\n\nBias: 2.86\nPrecision: 0.00" : "")), Labels());
 
-            Run("key P", "frames 2");
-            Assert.Equal(new[] {"100.0%", "0.0%", "0.0%", "0.0%", "0.0%"}, Labels());
-            Assert.Equal(new[] {Color.green, Color.red, Color.red, Color.red, Color.red}, Colours());
+        Run("key P", "frames 2");
+        Assert.Equal(new[] {"100.0%", "0.0%", "0.0%", "0.0%", "0.0%"}, Labels());
+        Assert.Equal(new[] {Color.green, Color.red, Color.red, Color.red, Color.red}, Colours());
 
-            Run("key R", "frames 2");
-            Assert.Equal(new[] {"2.9°", "7.1°", "10.4°", "12.9°", "10.4°"}, Labels());
-            Assert.Equal(new[] {Color.green, Color.yellow, Color.red, Color.red, Color.red}, Colours());
+        Run("key R", "frames 2");
+        Assert.Equal(new[] {"2.9°", "7.1°", "10.4°", "12.9°", "10.4°"}, Labels());
+        Assert.Equal(new[] {Color.green, Color.yellow, Color.red, Color.red, Color.red}, Colours());
 
-            Run("key A", "frames 2");
-            Assert.StartsWith("Accuracy: 12.86", Labels()[3]);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saved);
-            TrackerInput.Reset();
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        }
+        Run("key A", "frames 2");
+        Assert.StartsWith("Accuracy: 12.86", Labels()[3]);
     }
 
     [Fact]

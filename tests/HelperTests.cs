@@ -64,8 +64,7 @@ public class HelperTests : EngineTest
     [Fact]
     public void NativeVersionsAreTheRecordingsVersionsAndTheTranslationMatrixIsColumnMajor()
     {
-        var dir = System.IO.Directory.CreateTempSubdirectory("helper-tests").FullName;
-        var file = System.IO.Path.Combine(dir, "empty.ocumen");
+        var file = System.IO.Path.Combine(Dir, "empty.ocumen");
         Ocumen.Piglet.WorldWriter.FromUri(file).Dispose();
         using (var connector = Ocumen.Piglet.WorldConnector.FromFile(file))
         {
@@ -75,7 +74,6 @@ public class HelperTests : EngineTest
             Assert.Equal(Ocumen.Piglet.Interop.version_postal(), stream);
             Assert.NotEqual(app, stream);
         }
-        System.IO.Directory.Delete(dir, true);
         Assert.Equal(Tobii.XR.Common.Matrix4f32.From(Matrix4x4.TRS(new Vector3(1, 2, 3), Quaternion.identity, Vector3.one)),
             Ocumen.Piglet.Interop.math_matrix4_from_translation(1, 2, 3));
     }

@@ -12,16 +12,8 @@ using Tobii.XR.Common;
 using UnityEngine;
 using Xunit;
 
-public class RecordingTests : EngineTest, IDisposable
+public class RecordingTests : EngineTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("recording-tests").FullName;
-
-    public void Dispose()
-    {
-        EngineLoop.Quit();
-        Directory.Delete(_dir, true);
-    }
-
     static string Read(params string[] args)
     {
         var output = new StringWriter();
@@ -82,12 +74,12 @@ public class RecordingTests : EngineTest, IDisposable
     [Fact]
     public void RecordingSceneFileHoldsFramesHeadPosesGazeGeometriesOnceAndMovingPoses()
     {
-        Scenes.Build("recording", new[] { _dir });
+        Scenes.Build("recording", new[] { Dir });
         var (sphere, off) = (ColliderId("Sphere"), ColliderId("Switched Off"));
         Run("gaze 0.1 0 1", "frames 120");
         EngineLoop.Quit();
 
-        var file = Directory.GetFiles(_dir).Single();
+        var file = Directory.GetFiles(Dir).Single();
         Assert.Matches(@"/\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.ocumen$", file);
         var text = Read(file);
         Assert.Contains("tracks HeadPose, FrameNumbers, AdvancedGaze, Objects, Colliders", text);
@@ -109,11 +101,11 @@ public class RecordingTests : EngineTest, IDisposable
     [Fact]
     public void SpaceStopsTheRecordingTheNextPressStartsANewFileAndPauseFlushes()
     {
-        Scenes.Build("recording", new[] { _dir });
+        Scenes.Build("recording", new[] { Dir });
         var manager = Find("Recording").GetComponent<TobiiRecordingManager>();
         Run("frames 30", "key Space", "frames 2");
         Assert.False(manager.IsRecording);
-        var first = Directory.GetFiles(_dir).Single();
+        var first = Directory.GetFiles(Dir).Single();
         // Files are named to the second: the next start must fall in another second.
         while (DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") == Path.GetFileNameWithoutExtension(first)) Thread.Sleep(20);
 
@@ -121,7 +113,7 @@ public class RecordingTests : EngineTest, IDisposable
         Assert.True(manager.IsRecording);
         Assert.True(Logged("Flushing recording due to application pause"));
         Assert.True(Logged("flushed ("));
-        var second = Directory.GetFiles(_dir).Single(f => f != first);
+        var second = Directory.GetFiles(Dir).Single(f => f != first);
         Assert.Contains("frame numbers: 29, 2 to 30", Read(first));
         var text = Read(second);
         Assert.Contains("frame numbers: 29, 34 to 62", text);
@@ -135,7 +127,7 @@ public class RecordingTests : EngineTest, IDisposable
         listener.Start();
         var address = $"127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
         listener.Stop();
-        var mirror = Path.Combine(_dir, "mirror", "copy.ocumen");
+        var mirror = Path.Combine(Dir, "mirror", "copy.ocumen");
         Scenes.Build("recording", new[] { address, "stream" });
         Run("frames 10");
 
@@ -153,13 +145,13 @@ public class RecordingTests : EngineTest, IDisposable
         Assert.Equal(0, reading.Result);
         Assert.Contains($"arrived {frames - 1} frame numbers, {frames - 1} headset poses", output.ToString());
         Assert.Contains($"frame numbers: {frames - 1}, 2 to {frames}", Read(mirror));
-        Assert.Empty(Directory.GetFiles(_dir));
+        Assert.Empty(Directory.GetFiles(Dir));
     }
 
     [Fact]
     public void ReadShowsFilesTogetherWithImagesAndVideoAndRefusesAMissingFile()
     {
-        string a = Path.Combine(_dir, "a.ocumen"), b = Path.Combine(_dir, "b.ocumen");
+        string a = Path.Combine(Dir, "a.ocumen"), b = Path.Combine(Dir, "b.ocumen");
         using (var writer = WorldWriter.FromUri(a))
         {
             var at = new UserAtTime { user_id = 1, time = SystemTimestamp.From(100) };
@@ -189,14 +181,14 @@ public class RecordingTests : EngineTest, IDisposable
         Assert.Contains("frame 2 (DependsOnPrior, CommonVideoH264v1 4x3, 5 bytes) rendered at 300 µs; decoding it takes 2 frames (15 bytes) after a 3 byte init packet", text);
 
         var missing = new StringWriter();
-        Assert.Equal(1, ReadCommand.Run(new[] { a, Path.Combine(_dir, "missing.ocumen") }, missing));
+        Assert.Equal(1, ReadCommand.Run(new[] { a, Path.Combine(Dir, "missing.ocumen") }, missing));
         Assert.Contains("library error: cannot open recording", missing.ToString());
     }
 
     [Fact]
     public unsafe void GenericTrackValuesReadBackWithTheirTimesUnderClassPropertyEntityAndUser()
     {
-        var file = Path.Combine(_dir, "generic.ocumen");
+        var file = Path.Combine(Dir, "generic.ocumen");
         var request = new DescriptorRequestFFI { cls = "Saccade", prop = "GroundTruth", entity_id = 7, user = 1, len = 1, well_known_type = WellKnownType.F32 };
         using (var writer = WorldWriter.FromUri(file))
         {
@@ -219,9 +211,9 @@ public class RecordingTests : EngineTest, IDisposable
     [Fact]
     public void LibraryMessagesReachTheEngineLogAtTheirLevel()
     {
-        var blocked = Path.Combine(_dir, "a file");
+        var blocked = Path.Combine(Dir, "a file");
         File.WriteAllText(blocked, "");
-        Scenes.Build("recording", new[] { _dir });
+        Scenes.Build("recording", new[] { Dir });
         Run("frames 1");
         Assert.Contains(EngineLoop.LogLines, l => l.StartsWith("[Log] ocumen_piglet.cpp:") && l.Contains("writer opened: recording to file"));
 
@@ -284,7 +276,7 @@ public class RecordingTests : EngineTest, IDisposable
     [Fact]
     public void ColliderRecorderSkipsARendererlessColliderOnceAndReportsAnInactiveOneEveryFrame()
     {
-        Scenes.Build("recording", new[] { _dir });
+        Scenes.Build("recording", new[] { Dir });
         var (box, id) = (Find("Box"), ColliderId("Box"));
         Run("frames 10");
         box.SetActive(false);
@@ -296,7 +288,7 @@ public class RecordingTests : EngineTest, IDisposable
         EngineLoop.Quit();
 
         Assert.Single(EngineLoop.LogLines, l => l.Contains("Ignoring collider Trigger Zone because it has no renderer"));
-        using var recording = new Recording(Directory.GetFiles(_dir).Single());
+        using var recording = new Recording(Directory.GetFiles(Dir).Single());
         Assert.Contains((id, false), recording.Lifetimes(inactive, inactive + 20000).Select(l => (l.instance_id, l.enabled)));
         Assert.Contains((id, true), recording.Lifetimes(recording.First, recording.Last).Select(l => (l.instance_id, l.enabled)));
     }
@@ -306,10 +298,10 @@ public class RecordingTests : EngineTest, IDisposable
     {
         var go = new GameObject("Manager");
         go.SetActive(false);
-        go.AddComponent<TobiiRecordingManager>().recordingPath = _dir;
+        go.AddComponent<TobiiRecordingManager>().recordingPath = Dir;
         go.SetActive(true);
         Assert.True(Logged("No recorders were added"));
         Assert.True(Logged("Must have a least 1 recorder"));
-        Assert.Empty(Directory.GetFiles(_dir));
+        Assert.Empty(Directory.GetFiles(Dir));
     }
 }

@@ -6,20 +6,9 @@ using Ocumen.Piglet;
 using UnityEngine;
 using Xunit;
 
-public class ScenarioTests : EngineTest, IDisposable
+public class ScenarioTests : EngineTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "scenario-tests-" + Guid.NewGuid().ToString("N"));
-
-    public ScenarioTests() => Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _dir);
-
-    public void Dispose()
-    {
-        EngineLoop.Quit();
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    string Recording() => Directory.GetFiles(_dir, "*.ocumen").Single();
+    string Recording() => Directory.GetFiles(Dir, "*.ocumen").Single();
 
     [Fact]
     public void StandaloneScenarioEndsByItselfAndLeavesGroundTruthInItsOwnFile()

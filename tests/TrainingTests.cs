@@ -10,19 +10,9 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class TrainingTests : EngineTest, IDisposable
+public class TrainingTests : EngineTest
 {
     const string Rows = "OperationsView/Content/Scenarios/Viewport/Content";
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "training-tests-" + Guid.NewGuid().ToString("N"));
-
-    public TrainingTests() => Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", _dir);
-
-    public void Dispose()
-    {
-        EngineLoop.Quit();
-        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
 
     static void StartTraining(params string[] enabled)
     {
@@ -102,7 +92,7 @@ public class TrainingTests : EngineTest, IDisposable
         Assert.Equal(1, SceneManager.sceneCount);
         Assert.Equal(new[] {false, false, false, false, true, true, true},
             Find(Rows).GetComponentsInChildren<Toggle>().Select(t => t.isOn));
-        Assert.False(Directory.EnumerateFiles(_dir, "*.ocumen").Any());
+        Assert.False(Directory.EnumerateFiles(Dir, "*.ocumen").Any());
 
         Run("click OperationsView/Content/Record One");
         var first = NextScenario();
@@ -115,7 +105,7 @@ public class TrainingTests : EngineTest, IDisposable
         Run("key Space", "frames 60", "click OperationsView/Content/Abort", "frames 3");
         Assert.True(Idle);
         Assert.Equal(1, SceneManager.sceneCount);
-        var truth = GroundTruth(Assert.Single(Directory.EnumerateFiles(_dir, "*.ocumen")), "SmoothPursuitScenario", target);
+        var truth = GroundTruth(Assert.Single(Directory.EnumerateFiles(Dir, "*.ocumen")), "SmoothPursuitScenario", target);
         Assert.InRange(truth.Length, 55, 60);
         Assert.All(truth, s => Assert.Equal(2f, s.value));
     }
@@ -162,7 +152,7 @@ public class TrainingTests : EngineTest, IDisposable
             .Select(x => flashes.Skip(x.i).TakeWhile(m => m == "Blink").Count());
         Assert.Equal(60, flashes.Count(m => m == "Blink"));
         Assert.All(blinkRuns, n => Assert.InRange(n, 1, 6));
-        var truth = GroundTruth(Assert.Single(Directory.EnumerateFiles(_dir, "*.ocumen")), "BlinkScenario", id);
+        var truth = GroundTruth(Assert.Single(Directory.EnumerateFiles(Dir, "*.ocumen")), "BlinkScenario", id);
         var windows = truth.Where((s, i) => s.value == 0 && truth[i - 1].value != 0)
             .Select(s => (Math.Round(s.time - truth[0].time, 1), truth.SkipWhile(x => x.time < s.time).TakeWhile(x => x.value == 0).Count()))
             .ToArray();
