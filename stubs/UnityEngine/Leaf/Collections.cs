@@ -7,8 +7,6 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Temp = 2,
-        TempJob = 3,
         Persistent = 4,
     }
 
@@ -33,11 +31,6 @@ namespace Unity.Collections
             _block = new Block { Pointer = NativeMemory.AllocZeroed((nuint)Math.Max(length, 1), (nuint)Unsafe.SizeOf<T>()) };
         }
 
-        public NativeArray(T[] array, Allocator allocator) : this(array.Length, allocator)
-        {
-            for (var i = 0; i < array.Length; i++) this[i] = array[i];
-        }
-
         public int Length => _length;
         public bool IsCreated => _block != null && _block.Pointer != null;
 
@@ -45,13 +38,6 @@ namespace Unity.Collections
         {
             get => Unsafe.Read<T>(Address(index));
             set => Unsafe.Write(Address(index), value);
-        }
-
-        public T[] ToArray()
-        {
-            var result = new T[_length];
-            for (var i = 0; i < _length; i++) result[i] = this[i];
-            return result;
         }
 
         public void Dispose()

@@ -21,7 +21,4 @@ namespace TMPro
 
     /// <summary>Text in the world.</summary>
     public class TextMeshPro : TMP_Text { }
-
-    /// <summary>Text on a canvas.</summary>
-    public class TextMeshProUGUI : TMP_Text { }
 }
