@@ -153,7 +153,6 @@ namespace Tobii.XR
 
     public interface IEyeTrackingProvider
     {
-        Matrix4x4 GetLocalToWorldMatrix();
     }
 
     public class TobiiProvider : IEyeTrackingProvider
@@ -183,7 +182,6 @@ namespace Tobii.XR
     /// <summary>A provider driven by the mouse; never active here (no mouse gaze in this program).</summary>
     public class MouseProvider : IEyeTrackingProvider
     {
-        public Matrix4x4 GetLocalToWorldMatrix() => EyeTracker.HeadMatrix();
     }
 
     public class StreamEngineContext

@@ -170,9 +170,9 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Space = 32,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        JoystickButton0 = 330, Joystick1Button0 = 350
+        Space = 32,
+        A = 97, C = 99, P = 112, R = 114, S = 115,
+        Joystick1Button0 = 350
     }
 
     public static class Input

@@ -25,7 +25,6 @@ namespace UnityEngine
         internal static bool Dead(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || Dead(a) && Dead(b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object exists) => !Dead(exists);
 
         public static void Destroy(Object obj) { if (!Dead(obj)) EngineLoop.QueueDestroy(obj); }
 
@@ -106,9 +105,7 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false) { foreach (var t in components) AddComponent(t); }
 
         internal GameObject(string name, bool prefab)
         {
@@ -266,7 +263,6 @@ namespace UnityEngine
         public override string name { get => go?.name; set { if (go is object) go.name = value; } }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
     }

@@ -27,7 +27,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
 
         public string name => data?.name;
-        public string path => data?.path;
         public int handle => data?.handle ?? 0;
         public bool isLoaded => data != null && data.loaded;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => !g.destroyed).ToArray();
@@ -170,7 +169,7 @@ namespace UnityEngine.AddressableAssets
 
     public static class Addressables
     {
-        public enum MergeMode { None = 0, UseFirst = 0, Union = 1, Intersection = 2 }
+        public enum MergeMode { None = 0, UseFirst = 0 }
 
         sealed class Location : IResourceLocation
         {

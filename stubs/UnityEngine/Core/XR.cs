@@ -55,8 +55,8 @@ namespace UnityEngine.XR
     [Flags]
     public enum InputDeviceCharacteristics : uint
     {
-        None = 0, HeadMounted = 1, Camera = 2, HeldInHand = 4, HandTracking = 8, EyeTracking = 16,
-        TrackedDevice = 32, Controller = 64, TrackingReference = 128, Left = 256, Right = 512, Simulated6DOF = 1024
+        HeadMounted = 1, HeldInHand = 4,
+        TrackedDevice = 32, Controller = 64, Right = 512
     }
 
     public struct InputFeatureUsage<T>
@@ -99,7 +99,7 @@ namespace UnityEngine.XR
         }
     }
 
-    public enum XRNode { LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand, GameController, TrackingReference, HardwareTracker }
+    public enum XRNode { Head = 3 }
 
     public struct XRNodeState
     {

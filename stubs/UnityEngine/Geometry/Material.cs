@@ -18,7 +18,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        protected Texture() { }
     }
 
     public class Material : Object
@@ -47,9 +46,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
 
         public void SetTexture(string property, Texture value) => _textures[property] = value;
-        public Texture GetTexture(string property) => _textures.TryGetValue(property, out var t) ? t : null;
 
         public void SetTextureOffset(string property, Vector2 value) => _offsets[property] = value;
-        public Vector2 GetTextureOffset(string property) => _offsets.TryGetValue(property, out var o) ? o : Vector2.zero;
     }
 }

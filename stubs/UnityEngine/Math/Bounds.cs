@@ -11,7 +11,6 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
 
         public Vector3 center => _center;
-        public Vector3 extents => _extents;
         public Vector3 size => _extents * 2f;
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
