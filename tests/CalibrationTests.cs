@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Tobii.Ocumen.Configuration;
 using Tobii.StreamEngine;
 using Tobii.XR;
@@ -130,5 +132,35 @@ public class CalibrationTests : EngineTest
 
         manager.ResetState();
         Assert.Equal((CalibrationState.NotStarted, CalibrationOutcome.NotStarted), (manager.State, manager.Outcome));
+    }
+
+    [Fact]
+    public void AbortWhileStartingAndComputeWhileCollectingReachTheWorker()
+    {
+        var targets = CalibrateCommand.Scene();
+        var manager = new ConfigurationManager();
+        TrackerInput.GazeDirection = Vector3.forward;
+        // Holding the device's lock keeps the worker inside its current device call.
+        var device = typeof(TrackerInput).Assembly.GetType("Tobii.StreamEngine.Device")
+            .GetField("Gate", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        lock (device)
+        {
+            manager.Start();
+            manager.Abort();
+        }
+        Assert.True(CalibrateCommand.Await(manager, CalibrationState.Aborted));
+        Assert.Equal(tobii_error_t.TOBII_ERROR_CALIBRATION_NOT_STARTED, Interop.tobii_calibration_stop(Device));
+
+        manager.Start();
+        Assert.True(CalibrateCommand.Await(manager, CalibrationState.AwaitingStimulus));
+        lock (device)
+        {
+            manager.Collect(targets.GetChild(0));
+            Thread.Sleep(200);
+            manager.Compute();
+        }
+        Assert.True(CalibrateCommand.Await(manager, CalibrationState.Succeeded));
+        Assert.Equal(CalibrationOutcome.Succeeded, manager.Outcome);
+        Assert.False(Logged("Illegal state transition"));
     }
 }

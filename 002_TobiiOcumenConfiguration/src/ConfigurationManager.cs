@@ -64,18 +64,20 @@ namespace Tobii.Ocumen.Configuration
         // Protected using _collectWaitHandle .
         private Vector3 _collectStimulusPosition;
         private readonly AutoResetEvent _collectWaitHandle = new AutoResetEvent(false);
+        // Guards the worker's state changes against an Abort or Compute requested meanwhile.
+        private readonly object _stateLock = new object();
 
         private TobiiProvider _tobiiProvider;
 
         public void Start()
         {
+            State = CalibrationState.Starting;
             _calibrationThread = new Thread(BackgroundThread);
             _calibrationThread.Start();
         }
         
         private void BackgroundThread()
         {
-            State = CalibrationState.Starting;
             var deviceHandle = GetDeviceHandle();
 
             Debug.Log("Starting calibration");
@@ -101,11 +103,13 @@ namespace Tobii.Ocumen.Configuration
             if (status != tobii_error_t.TOBII_ERROR_NO_ERROR)
             {
                 Debug.LogError("Error clearing calibration: " + status);
+                Interop.tobii_calibration_stop(deviceHandle);
                 State = CalibrationState.Failed;
                 return;
             }
 
-            State = CalibrationState.AwaitingStimulus;
+            // An Abort requested while starting stays pending.
+            lock (_stateLock) if (State == CalibrationState.Starting) State = CalibrationState.AwaitingStimulus;
             while (true)
             {
                 // Blocks the background thread until Collect, Abort or Compute signals.
@@ -131,8 +135,9 @@ namespace Tobii.Ocumen.Configuration
                 }
 
                 // Returning to AwaitingStimulus even after a failed collect lets the caller keep
-                // presenting targets; a failed point is only logged.
-                State = CalibrationState.AwaitingStimulus;
+                // presenting targets; a failed point is only logged. An Abort or Compute requested
+                // during the collect stays pending.
+                lock (_stateLock) if (State == CalibrationState.Collecting) State = CalibrationState.AwaitingStimulus;
             }
 
             switch (State)
@@ -213,7 +218,7 @@ namespace Tobii.Ocumen.Configuration
         {
             // Sets the state before signalling so the worker leaves the collect loop and reaches
             // the Aborting branch of the switch.
-            State = CalibrationState.Aborting;
+            lock (_stateLock) State = CalibrationState.Aborting;
             _collectWaitHandle.Set();
         }
 
@@ -221,7 +226,7 @@ namespace Tobii.Ocumen.Configuration
         {
             // Sets the state before signalling so the worker leaves the collect loop and reaches
             // the Computing branch of the switch.
-            State = CalibrationState.Computing;
+            lock (_stateLock) State = CalibrationState.Computing;
             _collectWaitHandle.Set();
         }
 
