@@ -85,6 +85,7 @@ public class PipelineTests : EngineTest
         Assert.Contains("MissingAttachments", Assert.Throws<Exception>(() => pipeline.QueryResult("blink", "velocity", count)).Message);
         Assert.Contains("AlgorithmNotFound", Assert.Throws<Exception>(() => pipeline.QueryResult("fixation", "eyes", closed)).Message);
         Assert.Throws<ArgumentOutOfRangeException>(() => pipeline.QueryResult("blink", "blink_count", new TimeSeries<int>(0)));
+        Assert.Throws<ArgumentOutOfRangeException>(() => pipeline.QueryResult("blink", "blink_count", new TimeSeries<char>(0)));
     }
 
     [Fact]

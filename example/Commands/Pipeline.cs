@@ -34,7 +34,7 @@ static class PipelineCommand
         {
             var t0 = Epoch;
             var window = Feed(true);
-            var pipeline = Pipeline.Create(definition);
+            using var pipeline = Pipeline.Create(definition);
             pipeline.Execute(window.FrameData.ToArray(), window.EyeTrackingData.ToArray());
             var ok = Print<bool>(pipeline, "blink", "is_blinking", t0)
                      & Print<byte>(pipeline, "blink", "closed_eyes", t0)

@@ -525,10 +525,9 @@ namespace Ocumen.Runtime
 namespace Tobii.Ocumen.Filters
 {
     /// <summary>
-    /// Owns a native executor handle. Destruction happens only in the finalizer, because Dispose is
-    /// private.
+    /// Owns a native executor handle, destroyed by Dispose or else by the finalizer.
     /// </summary>
-    public class Pipeline
+    public class Pipeline : IDisposable
     {
         IntPtr _handle = IntPtr.Zero;
 
@@ -541,7 +540,7 @@ namespace Tobii.Ocumen.Filters
         /// A zero handle marks "never created". Destroy receives the handle by ref so the native
         /// side can reset it, and a second call is then skipped.
         /// </summary>
-        void Dispose()
+        public void Dispose()
         {
             if (_handle != IntPtr.Zero)
             {
@@ -586,13 +585,13 @@ namespace Tobii.Ocumen.Filters
             if (attributeLengthResult != FFIError.Ok)
                 throw new Exception("Error querying for pipeline result: " + attributeLengthResult);
 
-            // Maps T to the native output type. Char falls through with F32, a 4-byte code for a
-            // 2-byte element. Any other type throws.
+            // Maps T to the native output type. Char has no 2-byte output type and throws, as does
+            // any other type.
             OutputType type = OutputType.F32;
             switch (Type.GetTypeCode(typeof(T)))
             {
                 case TypeCode.Boolean: type = OutputType.Bool; break;
-                case TypeCode.Char: break;
+                case TypeCode.Char: throw new ArgumentOutOfRangeException("Unsupported type: " + typeof(T));
                 case TypeCode.Byte: type = OutputType.U8; break;
                 case TypeCode.UInt32: type = OutputType.U32; break;
                 case TypeCode.Single: type = OutputType.F32; break;
