@@ -98,4 +98,25 @@ public class ScenarioTests : EngineTest
         Assert.False(move.Running);
         Assert.InRange(Off(At(0)), 0f, 0.01f);
     }
+
+    [Fact]
+    public void MoveRandomlyWandersWithinItsRadiusAroundWhereItStartsUnderItsParent()
+    {
+        var parent = new GameObject("Rig").transform;
+        parent.position = new Vector3(10, 0, 0);
+        parent.rotation = Quaternion.Euler(0, 90, 0);
+        var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        cube.transform.SetParent(parent, false);
+        cube.transform.localPosition = new Vector3(1.5f, 0, 4);
+        cube.AddComponent<MoveObject>();
+        cube.AddComponent<MoveRandomly>();
+        var offsets = new List<float>();
+        for (var i = 0; i < 600; i++)
+        {
+            Run("frames 1");
+            offsets.Add((cube.transform.localPosition - new Vector3(1.5f, 0, 4)).magnitude);
+        }
+        Assert.All(offsets, d => Assert.InRange(d, 0f, 2.001f));
+        Assert.True(offsets.Max() > 0.1f);
+    }
 }

@@ -166,8 +166,9 @@ public class TrainingTests : EngineTest
     public void SaccadeShowsOneTargetAtATimeAlternatingEveryIntervalAndFollowsTheHead()
     {
         StartTraining("Saccade");
-        Run("click OperationsView/Content/Dry Run");
+        Run("click OperationsView/Content/Record One");
         NextScenario();
+        var ids = new[] {1, 2}.Select(n => Find($"Saccade Scenario/Target {n}").GetComponent<Collider>().GetInstanceID()).ToArray();
         Find("Camera Rig").transform.position = new Vector3(1, 0, 0);
         Run("key Space");
         var shown = Sample(600, () => (Find("Saccade Scenario/Target 1").activeSelf, Find("Saccade Scenario/Target 2").activeSelf,
@@ -177,6 +178,10 @@ public class TrainingTests : EngineTest
         Assert.Equal(1f, shown[60].Item3);
         Run("frames 5");
         Assert.True(Idle);
+        // Ground truth names the target shown: target 1 in three slices of two seconds, target 2 in two.
+        var file = Assert.Single(Directory.EnumerateFiles(Dir, "*.ocumen"));
+        Assert.InRange(GroundTruth(file, "SaccadeScenario", ids[0]).Length, 355, 362);
+        Assert.InRange(GroundTruth(file, "SaccadeScenario", ids[1]).Length, 235, 242);
     }
 
     [Fact]

@@ -56,4 +56,10 @@ public class MoveNystagmusBarTexture : MonoBehaviour
             _nystagmusBarMaterial.SetTextureOffset("_MainTex", new Vector2(_textureOffset, 0f));
         } 
     }
+
+    // The material was made at runtime, so it goes with the object.
+    void OnDestroy()
+    {
+        Destroy(_nystagmusBarMaterial);
+    }
 }

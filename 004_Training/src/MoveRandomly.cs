@@ -14,9 +14,8 @@ public class MoveRandomly : MonoBehaviour
         private void OnEnable()
         {
                 _random = new Random();
-                // World position is sampled here, while MoveObject moves in local space, so both
-                // only agree when the parent has no transform.
-                _startPosition = transform.position;
+                // Local position, the space MoveObject moves in, so the centre holds under any parent.
+                _startPosition = transform.localPosition;
                 _moveObject = GetComponent<MoveObject>();
                 StartCoroutine(Move());
         }

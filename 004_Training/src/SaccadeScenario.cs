@@ -12,6 +12,7 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
     private float _startTime;
 
     private ulong _targetColliderId;
+    private ulong _target2ColliderId;
 
     protected override void Awake() {
         base.Awake();
@@ -19,9 +20,9 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
         target1.gameObject.SetActive(false);
         target2.gameObject.SetActive(false);
 
-        // Only target1's collider id is recorded, so ground truth names target1 even while target2
-        // is shown.
+        // Ground truth names the collider of the target shown.
         _targetColliderId = (ulong) target1.GetComponent<Collider>().GetInstanceID();
+        _target2ColliderId = (ulong) target2.GetComponent<Collider>().GetInstanceID();
     }
 
     protected override void OnScenarioStarting() {
@@ -45,7 +46,7 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
         target1.SetActive(hit1);
         target2.SetActive(!hit1);
 
-        AddGroundTruth(_targetColliderId, 1.0f);
+        AddGroundTruth(hit1 ? _targetColliderId : _target2ColliderId, 1.0f);
 
         return true;
     }

@@ -66,9 +66,9 @@ public class UserMonitorView : MonoBehaviour {
         text.Add(ToColor("Good", "green"));
 
         // Blinks
-        var blinkFraction = 100.0f * _accumulatedBlinkTime / (data.Timestamp - _firstTimestamp);
-        // On the first frame the elapsed time is zero, so the fraction is NaN (or infinite) and is
-        // shown in green, because every comparison fails.
+        // On the first frame no time has elapsed, so no blink share yet: 0.
+        var elapsed = data.Timestamp - _firstTimestamp;
+        var blinkFraction = elapsed > 0.0f ? 100.0f * _accumulatedBlinkTime / elapsed : 0.0f;
         text.Add(ToPercentage(blinkFraction, BlinkFractionToString(blinkFraction)));
 
         _values.text = string.Join(Environment.NewLine, text);

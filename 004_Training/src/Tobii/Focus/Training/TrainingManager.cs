@@ -67,14 +67,14 @@ namespace Tobii.Focus.Training {
 
             // Align playspace (if any) with instructions.
             var nodeStates = new List<XRNodeState>();
-            // The rig is offset by the negated head position and yaw so the user starts at the
-            // origin facing forward.
+            // The rig is turned by the negated yaw and offset by the negated head position, turned
+            // the same way, so the user starts at the origin facing forward.
             InputTracking.GetNodeStates(nodeStates);
             var headNodeIndex = nodeStates.FindIndex(x => x.nodeType == XRNode.Head);
             if (headNodeIndex >= 0)
                 if (nodeStates[headNodeIndex].TryGetPosition(out var headPosition))
                     if (nodeStates[headNodeIndex].TryGetRotation(out var headRotation)) {
-                        cameraRig.position = new Vector3(-headPosition.x, 0.0f, -headPosition.z);
+                        cameraRig.position = Quaternion.Euler(0.0f, -headRotation.eulerAngles.y, 0.0f) * new Vector3(-headPosition.x, 0.0f, -headPosition.z);
                         cameraRig.rotation = Quaternion.Euler(0.0f, -headRotation.eulerAngles.y, 0.0f);
                     }
         }
@@ -152,10 +152,12 @@ namespace Tobii.Focus.Training {
             // the same second share a path.
             recorder.Start(this, UnassignedUserId, recorders, currentOutputFile);
 
-            await fn(recorder);
-
-            // Stop is not reached if fn throws.
-            recorder.Stop();
+            // Stop is reached even if fn throws.
+            try {
+                await fn(recorder);
+            } finally {
+                recorder.Stop();
+            }
         }
 
         private void OnAbortRequested() {
