@@ -61,6 +61,11 @@ public class CalibrationTests : EngineTest
         var camera = Find("Main Camera").transform;
         Assert.Equal(0, camera.childCount);
 
+        // Without gaze the collect fails, and the device's calibration session is stopped.
+        Run("key C", "frames 2");
+        Assert.True(Logged("Failed to collect data"));
+        Assert.Equal(tobii_error_t.TOBII_ERROR_CALIBRATION_NOT_STARTED, Interop.tobii_calibration_stop(Device));
+
         Run("gaze 0.01 0 1", "frames 20", "key C", "frames 2");
         Assert.Contains("Calibration id: 0", console.text);
         Run("key S", "frames 2");

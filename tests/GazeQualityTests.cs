@@ -45,6 +45,14 @@ public class GazeQualityTests : EngineTest
 
         Run("key A", "frames 2");
         Assert.StartsWith("Accuracy: 12.86", Labels()[3]);
+
+        // A second run shows its visuals again, a trigger during it starts no other, and the view
+        // shows its own five points alone.
+        Run("gaze 0 0 1", "trigger", "frames 30");
+        Assert.True(Find(Calibration + "/Message").activeInHierarchy);
+        Run("trigger", "frames 1600");
+        Assert.Equal(new[] {"0.00", "10.00", "10.00", "10.00", "10.00"}, Labels().Select(l => l.Split('\n')[0].Substring(10)));
+        Assert.False(Logged("[Exception]"));
     }
 
     [Fact]
@@ -63,7 +71,7 @@ public class GazeQualityTests : EngineTest
     }
 
     [Fact]
-    public void InlierPercentageCountsEveryRayAndIsGreenAbove95YellowAbove50ElseRed()
+    public void InlierPercentageCountsValidRaysAndIsGreenAbove95YellowAbove50ElseRed()
     {
         Scenes.Build("collect-gaze", new string[0]);
         var view = View(Rays(96, 1f), Rays(4, 5f));
@@ -72,20 +80,20 @@ public class GazeQualityTests : EngineTest
         // The sphere's diameter spans 3° either side at the stimulus' 2 m.
         Assert.Equal(2 * Mathf.Tan(3f * Mathf.Deg2Rad) * 2, view.transform.Find("Sphere").localScale.x, 4);
 
-        view = View(Rays(95, 1f), Rays(5, 5f, false));
+        view = View(Rays(95, 1f), Rays(5, 5f));
         view.ShowInlierPercentage(3f);
         Assert.Equal(("95.0%", Color.yellow), (Label(view), Colour(view)));
 
-        view = View(Rays(50, 1f), Rays(50, 5f));
+        view = View(Rays(50, 1f), Rays(50, 5f), Rays(100, 1f, false));
         view.ShowInlierPercentage(3f);
         Assert.Equal(("50.0%", Color.red), (Label(view), Colour(view)));
     }
 
     [Fact]
-    public void PercentileRadiusIsThe98thOf100AnglesAndIsGreenUnder3YellowUnder8ElseRed()
+    public void PercentileRadiusIsThe98thOf100ValidAnglesAndIsGreenUnder3YellowUnder8ElseRed()
     {
         Scenes.Build("collect-gaze", new string[0]);
-        var view = View(Rays(98, 1f), Rays(2, 10f));
+        var view = View(Rays(98, 1f), Rays(2, 10f), Rays(50, 20f, false));
         view.ShowInlierRatio(98);
         Assert.Equal(("1.0°", Color.green), (Label(view), Colour(view)));
         Assert.Equal(2 * Mathf.Tan(1f * Mathf.Deg2Rad) * 2, view.transform.Find("Sphere").localScale.x, 4);
@@ -98,7 +106,13 @@ public class GazeQualityTests : EngineTest
         view.ShowInlierRatio(98);
         Assert.Equal(("10.0°", Color.red), (Label(view), Colour(view)));
 
-        Assert.Throws<ArgumentOutOfRangeException>(() => View(Rays(10, 1f)).ShowInlierRatio(5));
+        // A percentile below one sample reads the smallest angle; without valid rays there is none.
+        view = View(Rays(10, 1f));
+        view.ShowInlierRatio(5);
+        Assert.Equal("1.0°", Label(view));
+        view = View(Rays(3, 1f, false));
+        view.ShowInlierRatio(98);
+        Assert.Equal(("NOT VALID", Color.red), (Label(view), Colour(view)));
     }
 
     string[] Labels() => Find(Quality).GetComponentsInChildren<StimulusView>().Select(Label).ToArray();

@@ -139,7 +139,7 @@ public class CalibrationInfoView : MonoBehaviour
         if (Interop.tobii_calibration_collect_data_3d(deviceHandle, win.x, win.y, win.z) != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError($"Failed to collect data");
-            // Returning here skips tobii_calibration_stop, leaving the calibration session open.
+            Interop.tobii_calibration_stop(deviceHandle);
             return;
         }
 

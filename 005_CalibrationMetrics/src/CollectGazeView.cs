@@ -43,6 +43,7 @@ public class CollectGazeView : MonoBehaviour
     private Transform    _calibrationPointTransform;
     private int          _currentPointIndex;
     private Coroutine    _dataCollectionCoroutine;
+    private Coroutine    _runCollectionCoroutine;
     private readonly GazeCollector _gazeCollector = new GazeCollector();
     private TMP_Text     _instructionsText;
     private Transform _calibrationTransform;
@@ -64,8 +65,7 @@ public class CollectGazeView : MonoBehaviour
     }
 
     /// <summary>
-    /// This list is never cleared, so each trigger-started run appends to the samples of earlier
-    /// runs.
+    /// Each run starts a new list, so the quality view shows that run's samples alone.
     /// </summary>
     List<GazeOnStimulus> _collected = new List<GazeOnStimulus>();
 
@@ -85,10 +85,18 @@ public class CollectGazeView : MonoBehaviour
 
     private void Update()
     {
-        // Every trigger press starts a new RunCollection even while one is still running, so runs
-        // can overlap and share _currentPointIndex.
-        if (ControllerManager.Instance.AnyTriggerPressed())
-            StartCoroutine(RunCollection());
+        // A trigger press starts a run unless one is still running, so runs never share
+        // _currentPointIndex.
+        if (ControllerManager.Instance.AnyTriggerPressed() && _runCollectionCoroutine == null)
+            _runCollectionCoroutine = StartCoroutine(RunCollection());
+    }
+
+    /// <summary>
+    /// Disabling stops the run, so the handle is cleared to let a trigger start one after re-enable.
+    /// </summary>
+    private void OnDisable()
+    {
+        _runCollectionCoroutine = null;
     }
 
     private IEnumerator MoveCalibrationPoint()
@@ -156,6 +164,8 @@ public class CollectGazeView : MonoBehaviour
 
     private IEnumerator RunCollection()
     {
+        _collected = new List<GazeOnStimulus>();
+        _calibrationParent.SetActive(true);
         ShowCalibrationBackground();
         Debug.Log("Displaying Instructions.");
         ShowMessage(InstructionsMessageText);
@@ -177,10 +187,10 @@ public class CollectGazeView : MonoBehaviour
         }
 
         HideCalibrationPoint();
-        // Deactivates the whole Calibration object, so a later run's ShowCalibrationBackground
-        // only activates a child under an inactive parent.
+        // Deactivates the whole Calibration object; the next run activates it again.
         ResetView();
         gazeQualityView.Show(_collected);
+        _runCollectionCoroutine = null;
     }
 
     private void ShowCalibrationBackground()

@@ -24,7 +24,7 @@ public class GazeQualityView : MonoBehaviour
     [SerializeField]
     private int inlierPercentile = 98;
 
-    private List<GazeOnStimulus> _data;
+    private List<GazeOnStimulus> _data = new List<GazeOnStimulus>();
 
     /// <summary>
     /// Builds sample data that is not stored or shown anywhere.
@@ -63,8 +63,9 @@ public class GazeQualityView : MonoBehaviour
             var z = gazeOnStimulus.StimulusPosition.z;
             foreach (var gazeRay in gazeOnStimulus.GazeRays)
             {
-                // Every raw sample is projected onto the plane at the stimulus depth and drawn as
-                // a dot.
+                // Every valid sample is projected onto the plane at the stimulus depth and drawn
+                // as a dot.
+                if (!gazeRay.IsValid) continue;
                 var gazePosition = MathHelper.ProjectOnXYPlane(gazeRay.Origin, gazeRay.Direction, z);
                 var visualPoint  = Instantiate(gazePointPrefab, transform);
                 visualPoint.transform.localPosition = gazePosition;

@@ -92,16 +92,17 @@ public class StimulusView : MonoBehaviour
         scale.x = scale.y = 2 * sphereRadiusUnits;
         _sphereTransform.localScale = scale;
 
+        var gazeRays = _data.GazeRays.Where(x => x.IsValid).ToList();
         var inlier = 0;
-        foreach (var gazeRay in _data.GazeRays)
+        foreach (var gazeRay in gazeRays)
         {
-            // Unlike the accuracy view, this counts invalid rays too and measures the angle from
+            // Like the accuracy view, this counts valid rays only; it measures the angle from
             // each ray's own origin.
             if (Vector3.Angle(_data.StimulusPosition - gazeRay.Origin, gazeRay.Direction) < radiusDeg)
                 inlier++;
         }
 
-        var inlierPercent = 100f * inlier / _data.GazeRays.Count;
+        var inlierPercent = 100f * inlier / gazeRays.Count;
         _label.text = $"{inlierPercent:F1}%";
 
         // Above 95% is green, above 50% yellow, otherwise red.
@@ -121,20 +122,27 @@ public class StimulusView : MonoBehaviour
 
     public void ShowInlierRatio(int percentile)
     {
-        // For 100 samples at 98, the index is 98 and the value read is the 98th smallest angle.
-        // Zero samples, or a percentile small enough that the index is 0, reads index -1 and
-        // throws.
-        var percentileIndex = (int)(_data.GazeRays.Count * (percentile / 100f));
+        // For 100 valid samples at 98, the index is 98 and the value read is the 98th smallest
+        // angle. A percentile small enough that the index is 0 reads the smallest.
+        var gazeRays = _data.GazeRays.Where(x => x.IsValid).ToList();
+        var percentileIndex = (int)(gazeRays.Count * (percentile / 100f));
         var data = new List<float>();
 
-        foreach (var gazeRay in _data.GazeRays)
+        foreach (var gazeRay in gazeRays)
         {
             var angle = Vector3.Angle(_data.StimulusPosition - gazeRay.Origin, gazeRay.Direction);
             data.Add(angle);
         }
 
         data.Sort();
-        var radius = data[percentileIndex - 1];
+        // Without valid samples there is no radius to show.
+        if (data.Count == 0)
+        {
+            _label.text = "NOT VALID";
+            _sphereMaterial.color = Color.red;
+            return;
+        }
+        var radius = data[Mathf.Max(percentileIndex, 1) - 1];
 
         var sphereRadiusUnits = Mathf.Tan(radius * Mathf.Deg2Rad) * transform.position.magnitude;
         var scale = _sphereTransform.localScale;

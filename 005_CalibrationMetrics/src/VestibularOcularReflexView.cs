@@ -55,9 +55,8 @@ public class VestibularOcularReflexView : MonoBehaviour
                 break;
 
             case GazeSpace.FusedWithHistoric:
-                // The success result is ignored; if no pose exists for that timestamp, m2 holds
-                // the out default.
-                TobiiXR.Advanced.TryGetLocalToWorldMatrixFor(advancedData.SystemTimestamp, out var m2);
+                // Without a head pose for that timestamp there is nothing to place; the marker stays.
+                if (!TobiiXR.Advanced.TryGetLocalToWorldMatrixFor(advancedData.SystemTimestamp, out var m2)) return;
                 gazeStart = m2.MultiplyPoint3x4(advancedData.GazeRay.Origin);
                 gazeDirection = m2.MultiplyVector(advancedData.GazeRay.Direction);
                 break;
@@ -74,8 +73,9 @@ public class VestibularOcularReflexView : MonoBehaviour
 
         // display as if 3 units away
         const float displayDistanceWorldUnits = 3f;
-        // Places the marker where the ray reaches world z = 3. It assumes the user looks along
-        // world +z, and gazeDirection.z of 0 divides by zero.
+        // Places the marker where the ray reaches world z = 3. A ray that does not point along
+        // world +z never reaches it, so the marker stays.
+        if (gazeDirection.z <= 0f) return;
         gazeVisualizerTransform.position = gazeStart + gazeDirection / gazeDirection.z * (displayDistanceWorldUnits - gazeStart.z);
     }
 
