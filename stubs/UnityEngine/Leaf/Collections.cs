@@ -33,5 +33,6 @@ namespace Unity.Collections.LowLevel.Unsafe
     {
         /// <summary>The array's memory.</summary>
         public static unsafe void* GetUnsafeReadOnlyPtr<T>(this NativeArray<T> nativeArray) where T : struct => nativeArray.Pointer;
+        public static unsafe void* GetUnsafePtr<T>(this NativeArray<T> nativeArray) where T : struct => nativeArray.Pointer;
     }
 }

@@ -657,7 +657,7 @@ namespace Ocumen.Piglet
         }
 
         unsafe public SliceMutSystemTimestamp(Unity.Collections.NativeArray<SystemTimestamp> handle) {
-            data = (IntPtr)Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.GetUnsafeReadOnlyPtr<SystemTimestamp>(handle);
+            data = (IntPtr)Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.GetUnsafePtr<SystemTimestamp>(handle);
             len = (UInt64)handle.Length;
         }
 

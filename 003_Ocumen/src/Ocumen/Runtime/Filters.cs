@@ -480,7 +480,7 @@ namespace Ocumen.Runtime
         {
             data = new IntPtr(
                 Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility
-                    .GetUnsafeReadOnlyPtr(handle));
+                    .GetUnsafePtr(handle));
 
             len = (ulong)handle.Length;
         }

@@ -267,15 +267,14 @@ namespace Ocumen.Runtime
         }
 
         /// <summary>
-        /// Takes the read-only pointer, yet the indexer below writes through it. Writes bypass
-        /// NativeArray's safety checks.
+        /// Takes the writable pointer, since the indexer below writes through it.
         /// </summary>
         public unsafe SliceMutBool(
             Unity.Collections.NativeArray<Bool> handle)
         {
             data = new IntPtr(
                 Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility
-                    .GetUnsafeReadOnlyPtr(handle));
+                    .GetUnsafePtr(handle));
 
             len = (ulong)handle.Length;
         }

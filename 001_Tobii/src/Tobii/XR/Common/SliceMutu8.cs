@@ -35,7 +35,7 @@ namespace Tobii.XR.Common
         /// </summary>
         public unsafe SliceMutu8(NativeArray<byte> handle)
         {
-            data = new IntPtr(NativeArrayUnsafeUtility.GetUnsafeReadOnlyPtr(handle));
+            data = new IntPtr(NativeArrayUnsafeUtility.GetUnsafePtr(handle));
             len = (ulong)handle.Length;
         }
 
