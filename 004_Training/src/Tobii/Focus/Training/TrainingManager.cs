@@ -74,8 +74,8 @@ namespace Tobii.Focus.Training {
             if (headNodeIndex >= 0)
                 if (nodeStates[headNodeIndex].TryGetPosition(out var headPosition))
                     if (nodeStates[headNodeIndex].TryGetRotation(out var headRotation)) {
-                        cameraRig.position = Quaternion.Euler(0.0f, -headRotation.eulerAngles.y, 0.0f) * new Vector3(-headPosition.x, 0.0f, -headPosition.z);
                         cameraRig.rotation = Quaternion.Euler(0.0f, -headRotation.eulerAngles.y, 0.0f);
+                        cameraRig.position = cameraRig.rotation * new Vector3(-headPosition.x, 0.0f, -headPosition.z);
                     }
         }
 
