@@ -45,8 +45,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (AdvancedEyeTrackingData*)((IntPtr)data).ToPointer();
-                return (AdvancedEyeTrackingData)xs[i];
+                var xs = (AdvancedEyeTrackingData*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -97,8 +97,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (ColliderGeometry*)((IntPtr)data).ToPointer();
-                return (ColliderGeometry)xs[i];
+                var xs = (ColliderGeometry*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -149,8 +149,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (ColliderPose*)((IntPtr)data).ToPointer();
-                return (ColliderPose)xs[i];
+                var xs = (ColliderPose*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -201,8 +201,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (FrameNumber*)((IntPtr)data).ToPointer();
-                return (FrameNumber)xs[i];
+                var xs = (FrameNumber*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -253,8 +253,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (Gizmo3D*)((IntPtr)data).ToPointer();
-                return (Gizmo3D)xs[i];
+                var xs = (Gizmo3D*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -305,8 +305,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (HeadsetPose*)((IntPtr)data).ToPointer();
-                return (HeadsetPose)xs[i];
+                var xs = (HeadsetPose*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -357,8 +357,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (InstanceLifetime*)((IntPtr)data).ToPointer();
-                return (InstanceLifetime)xs[i];
+                var xs = (InstanceLifetime*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -409,8 +409,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (ObjectPose*)((IntPtr)data).ToPointer();
-                return (ObjectPose)xs[i];
+                var xs = (ObjectPose*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -461,8 +461,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (SystemTimestamp*)((IntPtr)data).ToPointer();
-                return (SystemTimestamp)xs[i];
+                var xs = (SystemTimestamp*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -513,8 +513,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (TrackedData*)((IntPtr)data).ToPointer();
-                return (TrackedData)xs[i];
+                var xs = (TrackedData*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -565,8 +565,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (Tobii.XR.Common.Vector3f32*)((IntPtr)data).ToPointer();
-                return (Tobii.XR.Common.Vector3f32)xs[i];
+                var xs = (Tobii.XR.Common.Vector3f32*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -617,8 +617,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (WellKnownTypedTrack*)((IntPtr)data).ToPointer();
-                return (WellKnownTypedTrack)xs[i];
+                var xs = (WellKnownTypedTrack*)data.ToPointer();
+                return xs[i];
             }
         }
 
@@ -669,8 +669,8 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (SystemTimestamp*)((IntPtr)data).ToPointer();
-                return (SystemTimestamp)xs[i];
+                var xs = (SystemTimestamp*)data.ToPointer();
+                return xs[i];
             }
 
             set 
@@ -680,7 +680,7 @@ namespace Ocumen.Piglet
                     throw new System.IndexOutOfRangeException();
                 }
 
-                var xs = (SystemTimestamp*)((IntPtr)data).ToPointer();
+                var xs = (SystemTimestamp*)data.ToPointer();
                 xs[i] = value;
             }
         }

@@ -52,8 +52,8 @@ namespace Tobii.XR.Common
                     throw new IndexOutOfRangeException();
                 }
 
-                var data = (Vector3f32*)((IntPtr)this.data).ToPointer();
-                return data[i];
+                var ptr = (Vector3f32*)data.ToPointer();
+                return ptr[i];
             }
         }
 

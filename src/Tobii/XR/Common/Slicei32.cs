@@ -45,8 +45,8 @@ namespace Tobii.XR.Common
                     throw new IndexOutOfRangeException();
                 }
 
-                var data = (int*)((IntPtr)this.data).ToPointer();
-                return data[i];
+                var ptr = (int*)data.ToPointer();
+                return ptr[i];
             }
         }
 
