@@ -16,21 +16,19 @@ namespace Ocumen.Runtime
 
         public static GazeRayf32 From(TobiiXR_GazeRay ray)
         {
-            var piglet = new GazeRayf32();
+            var result = new GazeRayf32();
             // An invalid Tobii ray leaves the default value, so its option flag stays 0 and reads
             // back as null.
             if (ray.IsValid)
             {
-                var maybe = new Rayf32?(new Rayf32
+                result.ray = OptionRayf32.FromNullable(new Rayf32
                 {
                     origin = Point3f32.From(ray.Origin),
                     direction = Vector3f32.From(ray.Direction),
                 });
-
-                piglet.ray = OptionRayf32.FromNullable(maybe);
             }
 
-            return piglet;
+            return result;
         }
     }
 
@@ -333,14 +331,14 @@ namespace Ocumen.Runtime
 
         public static Optionf32 FromNullable(float? nullable)
         {
-            var piglet = new Optionf32();
+            var opt = new Optionf32();
             if (nullable != null)
             {
-                piglet.is_some = 1;
-                piglet.t = (float)nullable;
+                opt.is_some = 1;
+                opt.t = (float)nullable;
             }
 
-            return piglet;
+            return opt;
         }
 
         public float? ToNullable()
@@ -360,14 +358,14 @@ namespace Ocumen.Runtime
 
         public static OptionRayf32 FromNullable(Rayf32? nullable)
         {
-            var piglet = new OptionRayf32();
+            var opt = new OptionRayf32();
             if (nullable != null)
             {
-                piglet.is_some = 1;
-                piglet.t = (Rayf32)nullable;
+                opt.is_some = 1;
+                opt.t = (Rayf32)nullable;
             }
 
-            return piglet;
+            return opt;
         }
 
         public Rayf32? ToNullable()
@@ -386,14 +384,14 @@ namespace Ocumen.Runtime
 
         public static OptionVector2f32 FromNullable(Vector2f32? nullable)
         {
-            var piglet = new OptionVector2f32();
+            var opt = new OptionVector2f32();
             if (nullable != null)
             {
-                piglet.is_some = 1;
-                piglet.t = (Vector2f32)nullable;
+                opt.is_some = 1;
+                opt.t = (Vector2f32)nullable;
             }
 
-            return piglet;
+            return opt;
         }
 
         public Vector2f32? ToNullable()

@@ -16,13 +16,11 @@ namespace Tobii.XR.Common
             GazeRayf32 result = new GazeRayf32();
             if (ray.IsValid)
             {
-                var rayf32 = new System.Nullable<Rayf32>(new Rayf32
+                result.ray = OptionRayf32.FromNullable(new Rayf32
                 {
                     origin = Point3f32.From(ray.Origin),
                     direction = Vector3f32.From(ray.Direction),
                 });
-
-                result.ray = OptionRayf32.FromNullable(rayf32);
             }
             return result;
         }
