@@ -123,8 +123,8 @@ namespace Ocumen.Piglet
         }
 
         /// <summary>
-        /// Unlike the slice overload, this array overload discards whatever the Interop call
-        /// returns, so errors are not raised here.
+        /// The array overload leaves the error check to its Interop wrapper, which throws as the
+        /// slice overload does.
         /// </summary>
         public void InstanceLifetime(UserAtTime user,
             InstanceLifetime[] slice)
@@ -135,8 +135,8 @@ namespace Ocumen.Piglet
         }
 
         /// <summary>
-        /// The NativeArray overload also raises no exception; the array must stay allocated for the
-        /// duration of the call.
+        /// The NativeArray overload also throws through its Interop wrapper; the array must stay
+        /// allocated for the duration of the call.
         /// </summary>
         public void InstanceLifetime(UserAtTime user,
             Unity.Collections.NativeArray<InstanceLifetime> slice)
@@ -159,8 +159,8 @@ namespace Ocumen.Piglet
         }
 
         /// <summary>
-        /// Array and NativeArray overloads in this class forward to Interop without checking a
-        /// result, while the Slice overloads throw.
+        /// Array and NativeArray overloads in this class forward to Interop wrappers that throw on
+        /// an error, as the Slice overloads do.
         /// </summary>
         public void ObjectPoses(UserAtTime user,
             ObjectPose[] slice)
@@ -199,7 +199,7 @@ namespace Ocumen.Piglet
         }
 
         /// <summary>
-        /// Array form of the geometry write; no error is surfaced from this overload.
+        /// Array form of the geometry write; its Interop wrapper throws on an error.
         /// </summary>
         public void ObjectGeometry(UserAtTime user,
             ObjectGeometry the_object,
