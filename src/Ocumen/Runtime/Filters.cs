@@ -595,7 +595,7 @@ namespace Tobii.Ocumen.Filters
                 case TypeCode.Byte: type = OutputType.U8; break;
                 case TypeCode.UInt32: type = OutputType.U32; break;
                 case TypeCode.Single: type = OutputType.F32; break;
-                case var t: throw new ArgumentOutOfRangeException("Unsupported type: " + typeof(T));
+                default: throw new ArgumentOutOfRangeException("Unsupported type: " + typeof(T));
             }
 
             // Reset before resizing so a failed query leaves an empty series rather than stale
@@ -606,7 +606,7 @@ namespace Tobii.Ocumen.Filters
             // Values is generic and cannot use the fixed statement, so it is pinned through a
             // handle. It is freed right after the call, before the error check, so no pin is held
             // after an exception.
-            var handle = GCHandle.Alloc(timeSeries.Values, GCHandleType.Pinned);
+            var valuesHandle = GCHandle.Alloc(timeSeries.Values, GCHandleType.Pinned);
 
             var errorCode = Interop.om_pipeline_query_result(
                 _handle,
@@ -615,12 +615,12 @@ namespace Tobii.Ocumen.Filters
                 type,
                 timeSeries.Timestamps,
                 timeSeries.Validities,
-                handle.AddrOfPinnedObject(),
+                valuesHandle.AddrOfPinnedObject(),
                 resultLength,
                 out uint returnedLength
             );
 
-            handle.Free();
+            valuesHandle.Free();
 
             if (errorCode != FFIError.Ok)
                 throw new Exception("Error querying for pipeline result: " + errorCode);

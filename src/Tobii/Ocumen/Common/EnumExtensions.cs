@@ -11,10 +11,10 @@ namespace Tobii.Ocumen.Common
         {
             if (!typeof(T).IsEnum) throw new ArgumentException(String.Format("Argument {0} is not an Enum", typeof(T).FullName));
 
-            T[] Arr = (T[])Enum.GetValues(src.GetType());
+            T[] values = (T[])Enum.GetValues(src.GetType());
             // A value not defined in the enum gives index -1, so the first value is returned.
-            int j = Array.IndexOf<T>(Arr, src) + 1;
-            return (Arr.Length == j) ? Arr[0] : Arr[j];
+            int nextIndex = Array.IndexOf<T>(values, src) + 1;
+            return (values.Length == nextIndex) ? values[0] : values[nextIndex];
         }
     }
 }

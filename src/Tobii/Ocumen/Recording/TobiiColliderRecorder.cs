@@ -54,13 +54,12 @@ namespace Tobii.Ocumen.Recording
             var colliders = FindObjectsOfType<Collider>();
             foreach (var col in colliders)
             {
-                var gameObject = col.gameObject;
                 // This runs before the enabled check so that a disable is still recorded.
-                GetEnabledColliders(instanceChanges, col);
+                AddEnabledChange(instanceChanges, col);
 
                 if (!col.enabled) continue;
 
-                RecordGlobalDataFor(gameObject, meta);
+                RecordGlobalDataFor(col.gameObject, meta);
 
                 var id = col.GetInstanceID();
                 var localToWorld = col.transform.localToWorldMatrix;
@@ -85,7 +84,7 @@ namespace Tobii.Ocumen.Recording
             return poses.Values.ToArray();
         }
 
-        void GetEnabledColliders(List<InstanceLifetime> list, Collider coll)
+        void AddEnabledChange(List<InstanceLifetime> changes, Collider coll)
         {
             var id = coll.GetInstanceID();
             var enabledNow = coll.enabled && coll.gameObject.activeInHierarchy;
@@ -93,12 +92,12 @@ namespace Tobii.Ocumen.Recording
             if (_previousEnabled.TryGetValue(id, out var enabledPrevFrame))
             {
                 if (enabledPrevFrame == enabledNow) return;
-                list.Add(InstanceLifetime.From(id, enabledNow));
+                changes.Add(InstanceLifetime.From(id, enabledNow));
             }
             else if (!enabledNow)
             {
                 // started disabled
-                list.Add(InstanceLifetime.From(id, enabledNow));
+                changes.Add(InstanceLifetime.From(id, enabledNow));
             }
             _previousEnabled[id] = enabledNow;
         }
@@ -148,7 +147,7 @@ namespace Tobii.Ocumen.Recording
 
         ObjectPose[] ColliderTransformsFrom(GameObject[] gameObjects, UserAtTime meta)
         {
-            var geometries = new List<ObjectPose>();
+            var poses = new List<ObjectPose>();
             foreach (var entity in gameObjects)
             {
                 RecordGlobalDataFor(entity, meta);
@@ -158,13 +157,12 @@ namespace Tobii.Ocumen.Recording
                 {
                     if (!col.enabled) continue;
 
-                    var transform = col.gameObject.transform;
                     var id = col.GetInstanceID();
-                    geometries.Add(ObjectPose.From(transform, id));
+                    poses.Add(ObjectPose.From(col.transform, id));
                 }
             }
 
-            return geometries.ToArray();
+            return poses.ToArray();
         }
 
         /// <summary>
