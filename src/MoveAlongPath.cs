@@ -96,7 +96,7 @@ public class MoveAlongPath : MonoBehaviour
                 var posOrigin = _cam.position;                
                 var v1 = _path[_currentWayPoint].Position - posOrigin;
                 var v2 = _path[_currentWayPoint + 1].Position - posOrigin;
-                var angularSpeed = Vector3.Angle(v1, v2) / _path[_currentWayPoint].AngularSpeedDeg;
-                return 1f / angularSpeed;
+                var duration = Vector3.Angle(v1, v2) / _path[_currentWayPoint].AngularSpeedDeg;
+                return 1f / duration;
         }
 }

@@ -40,11 +40,11 @@ public class MoveNystagmusBarTexture : MonoBehaviour
         if (barX >= _angleOfOnsetStartDistance && barX <= _angleOfOnsetEndDistance)
         {
             var normalizedValue = (barX - _angleOfOnsetStartDistance) / _onsetRange;
-            var smoothing = Mathf.SmoothStep(0f, _maxMovementSpeed, normalizedValue);
+            var movementSpeed = Mathf.SmoothStep(0f, _maxMovementSpeed, normalizedValue);
             // The left side scrolls the opposite way.
             if (transform.localPosition.x < 0f)
-                smoothing *= -1f;
-            _textureOffset += Time.deltaTime * smoothing;
+                movementSpeed *= -1f;
+            _textureOffset += Time.deltaTime * movementSpeed;
             _nystagmusBarMaterial.SetTextureOffset("_MainTex", new Vector2(_textureOffset, 0f));
         }
         else if (barX > _angleOfOnsetEndDistance)

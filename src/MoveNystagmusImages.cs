@@ -30,11 +30,11 @@ public class MoveNystagmusImages : MonoBehaviour
         if (barX >= _angleOfOnsetStartDistance && barX <= _angleOfOnsetEndDistance)
         {
             var normalizedValue = (barX - _angleOfOnsetStartDistance) / _onsetRange;
-            var smoothing = Mathf.SmoothStep(0f, _maxMovementSpeed, normalizedValue);
+            var movementSpeed = Mathf.SmoothStep(0f, _maxMovementSpeed, normalizedValue);
             if (transform.localPosition.x < 0f)
-                smoothing *= -1f;
+                movementSpeed *= -1f;
             // Position accumulates frame by frame, so it never returns to its old place.
-            _imagesXPos += Time.deltaTime * smoothing;
+            _imagesXPos += Time.deltaTime * movementSpeed;
             _images.transform.localPosition = new Vector3(_imagesXPos, 0f, 0f);
         }
         else if (barX > _angleOfOnsetEndDistance)

@@ -51,15 +51,14 @@ public class NystagmusScenario : ScenarioWithInstructionsBase
                 {
                         case false:
                         {
-                                float oscillationsPerSecond = 4f;
-                                // This is the rate of the 0-to-1 ping-pong, so one full
-                                // side-to-side swing takes 8 s, not a quarter second.
-                                var speed = 1f / oscillationsPerSecond;
+                                float secondsPerSweep = 4f;
+                                // One 0-to-1 sweep of the ping-pong takes this long, so one full
+                                // side-to-side swing takes 8 s.
+                                var speed = 1f / secondsPerSweep;
                                 
                                 // Offset runs between -1 and 1 in head space.
                                 var offset = Mathf.Lerp(-1f, 1f, Mathf.PingPong(_elapsedTime * speed, 1f));
-                                var t = new Vector3(offset, 0, distance);
-                                target.position = _head.localToWorldMatrix.MultiplyPoint3x4(t);
+                                target.position = _head.localToWorldMatrix.MultiplyPoint3x4(new Vector3(offset, 0, distance));
                                 break;
                         }
                 }

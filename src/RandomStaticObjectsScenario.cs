@@ -64,8 +64,7 @@ public class RandomStaticObjectsScenario : ScenarioWithInstructionsBase {
             // Lets recorded focus data refer to each generated object.
             go.AddComponent<RecordFocusableEntity>();
 
-            var r = go.GetComponent<MeshRenderer>();
-            r.material = defaultMaterial;
+            go.GetComponent<MeshRenderer>().material = defaultMaterial;
 
             _generatedObjects.Add(go);
         }

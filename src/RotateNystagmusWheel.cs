@@ -35,17 +35,17 @@ public class RotateNystagmusWheel : MonoBehaviour
                 right = true;
             }
             _previousXPos = currentXPos;
-            var normalizedXPos = Mathf.Abs(currentXPos);
-            if (normalizedXPos >= _angleOfOnsetStartDistance && normalizedXPos <= _angleOfOnsetEndDistance)
+            var absXPos = Mathf.Abs(currentXPos);
+            if (absXPos >= _angleOfOnsetStartDistance && absXPos <= _angleOfOnsetEndDistance)
             {
-                var normalizedValue = (normalizedXPos - _angleOfOnsetStartDistance) / _onsetRange;
+                var normalizedValue = (absXPos - _angleOfOnsetStartDistance) / _onsetRange;
                 // Speed eases from 0 at the inner onset angle to the maximum at the outer one.
-                var smoothing = Mathf.SmoothStep(0f, _maxRotationSpeed, normalizedValue);
+                var rotationSpeed = Mathf.SmoothStep(0f, _maxRotationSpeed, normalizedValue);
                 if (right)
-                    smoothing *= -1f;
-                transform.Rotate(smoothing * Vector3.up * Time.deltaTime);
+                    rotationSpeed *= -1f;
+                transform.Rotate(rotationSpeed * Vector3.up * Time.deltaTime);
             }
-            else if (normalizedXPos > _angleOfOnsetEndDistance)
+            else if (absXPos > _angleOfOnsetEndDistance)
             {
                 var rotationSpeed = _maxRotationSpeed;
                 if (right)

@@ -11,7 +11,7 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
 
     private float _startTime;
 
-    private ulong _targetColliderId;
+    private ulong _target1ColliderId;
     private ulong _target2ColliderId;
 
     protected override void Awake() {
@@ -21,7 +21,7 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
         target2.gameObject.SetActive(false);
 
         // Ground truth names the collider of the target shown.
-        _targetColliderId = (ulong) target1.GetComponent<Collider>().GetInstanceID();
+        _target1ColliderId = (ulong) target1.GetComponent<Collider>().GetInstanceID();
         _target2ColliderId = (ulong) target2.GetComponent<Collider>().GetInstanceID();
     }
 
@@ -30,10 +30,10 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
     }
 
     protected override bool Tick() {
-        var h = Tobii.XR.CameraHelper.GetCameraTransform();
+        var head = Tobii.XR.CameraHelper.GetCameraTransform();
         // The rig is snapped to the head each tick so the targets stay fixed relative to the view.
-        transform.position = h.position;
-        transform.rotation = h.rotation;
+        transform.position = head.position;
+        transform.rotation = head.rotation;
 
         var t = Time.time - _startTime;
         if (t >= duration) return false;
@@ -41,12 +41,12 @@ public class SaccadeScenario : ScenarioWithInstructionsBase {
         var i = (int) (t / interval);
         // Even slices show target1 and odd slices show target2. With interval 2, t=3 gives i=1, so
         // target2 is shown.
-        var hit1 = i % 2 == 0;
+        var showTarget1 = i % 2 == 0;
 
-        target1.SetActive(hit1);
-        target2.SetActive(!hit1);
+        target1.SetActive(showTarget1);
+        target2.SetActive(!showTarget1);
 
-        AddGroundTruth(hit1 ? _targetColliderId : _target2ColliderId, 1.0f);
+        AddGroundTruth(showTarget1 ? _target1ColliderId : _target2ColliderId, 1.0f);
 
         return true;
     }

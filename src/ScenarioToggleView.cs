@@ -24,13 +24,13 @@ public class ScenarioToggleView : MonoBehaviour {
         UserSettings.SetScenarioEnabled(ScenarioName, value);
     }
 
-    public void Init(string scenarioType) {
-        ScenarioName = scenarioType;
+    public void Init(string scenarioName) {
+        ScenarioName = scenarioName;
 
         // The label removes every "Scenario" substring, not just a trailing one.
-        _text.text = scenarioType.Replace("Scenario", "").Trim();
+        _text.text = scenarioName.Replace("Scenario", "").Trim();
 
-        _toggle.isOn = UserSettings.GetScenarioEnabled(scenarioType);
+        _toggle.isOn = UserSettings.GetScenarioEnabled(scenarioName);
     }
 
     public bool ScenarioEnabled => _toggle.isOn;

@@ -60,7 +60,7 @@ public abstract class ScenarioWithInstructionsBase : MonoBehaviour, IScenario {
         }
         else {
             // Run as standalone only when this scenario is in its own scene.
-            using (var cancellationToken = new CancellationTokenSource()) {
+            using (var cancellationTokenSource = new CancellationTokenSource()) {
                 // Standalone runs use a fresh token that is never cancelled, so they end only when
                 // Tick returns false.
                 _recorder = null;
@@ -73,14 +73,14 @@ public abstract class ScenarioWithInstructionsBase : MonoBehaviour, IScenario {
                     // within the same second share a path.
                     _recorder.Start(this, UnassignedUserId, recorders, currentOutputFile);
 
-                    await Run(cancellationToken.Token, _recorder);
+                    await Run(cancellationTokenSource.Token, _recorder);
 
                     _recorder?.Stop();
                     _recorder = null;
                     return;
                 }
 
-                await Run(cancellationToken.Token, null);
+                await Run(cancellationTokenSource.Token, null);
             }
         }
     }
@@ -129,12 +129,12 @@ public abstract class ScenarioWithInstructionsBase : MonoBehaviour, IScenario {
     }
 
     private void ShowProgressIndicator() {
-        var headTransform = CameraHelper.GetMainCamera();
-        _progressIndicator.transform.SetParent(headTransform.transform, false);
+        var headCamera = CameraHelper.GetMainCamera();
+        _progressIndicator.transform.SetParent(headCamera.transform, false);
 
-        var c = _progressIndicator.GetComponent<Canvas>();
-        c.worldCamera = headTransform;
-        c.planeDistance = 0.8f;
+        var canvas = _progressIndicator.GetComponent<Canvas>();
+        canvas.worldCamera = headCamera;
+        canvas.planeDistance = 0.8f;
 
         _progressIndicator.SetActive(true);
     }

@@ -51,8 +51,8 @@ public class UserMonitorView : MonoBehaviour {
             return $"<color={color}>{value}</color>";
         }
 
-        string ToPercentage(float fraction, string color) {
-            return ToColor($"{fraction:0.0}%", color);
+        string ToPercentage(float percentage, string color) {
+            return ToColor($"{percentage:0.0}%", color);
         }
 
         var text = new System.Collections.Generic.List<string>();
@@ -68,8 +68,8 @@ public class UserMonitorView : MonoBehaviour {
         // Blinks
         // On the first frame no time has elapsed, so no blink share yet: 0.
         var elapsed = data.Timestamp - _firstTimestamp;
-        var blinkFraction = elapsed > 0.0f ? 100.0f * _accumulatedBlinkTime / elapsed : 0.0f;
-        text.Add(ToPercentage(blinkFraction, BlinkFractionToString(blinkFraction)));
+        var blinkPercentage = elapsed > 0.0f ? 100.0f * _accumulatedBlinkTime / elapsed : 0.0f;
+        text.Add(ToPercentage(blinkPercentage, BlinkPercentageToColor(blinkPercentage)));
 
         _values.text = string.Join(Environment.NewLine, text);
 
@@ -80,11 +80,11 @@ public class UserMonitorView : MonoBehaviour {
     /// 0.8 to 20 percent counts as normal (green). Below 0.5 or above 20 is red, and 0.5 to 0.8 is
     /// orange.
     /// </summary>
-    private static string BlinkFractionToString(float fraction) {
-        if (fraction < 0.5f) return "red";
-        if (fraction < 0.8f) return "orange";
+    private static string BlinkPercentageToColor(float percentage) {
+        if (percentage < 0.5f) return "red";
+        if (percentage < 0.8f) return "orange";
 
-        if (fraction > 20.0f) return "red";
+        if (percentage > 20.0f) return "red";
         return "green";
     }
 }

@@ -42,8 +42,7 @@ public class VeryShortScenario : ScenarioWithInstructionsBase {
         foreach (var b in _boxIndices) {
             // b is a shuffled index that is used as both a position and a child index. This works
             // because the array is a permutation of 0..N-1.
-            var r = transform.GetChild(_boxIndices[b]).gameObject.GetComponent<MeshRenderer>();
-            r.material = b == index ? targetMaterial : defaultMaterial;
+            transform.GetChild(_boxIndices[b]).gameObject.GetComponent<MeshRenderer>().material = b == index ? targetMaterial : defaultMaterial;
         }
 
         return true;

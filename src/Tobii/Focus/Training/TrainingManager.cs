@@ -41,18 +41,18 @@ namespace Tobii.Focus.Training {
         /// </summary>
         private readonly System.Random _seededRandom = new System.Random(5);
 
-        private CancellationTokenSource _cancellationToken;
+        private CancellationTokenSource _cancellationTokenSource;
         private Task _uploadTask;
 
         private async void Start() {
             // Resolve the type of each asset ref.
             foreach (var sceneAsset in scenarioScenes) {
-                var l = await Addressables.LoadResourceLocationsAsync(new List<object> {sceneAsset.RuntimeKey},
+                var locations = await Addressables.LoadResourceLocationsAsync(new List<object> {sceneAsset.RuntimeKey},
                     Addressables.MergeMode.None).Task;
                 // The scenario name is the last path segment up to the final "Scenario", trimmed.
                 // For example, ".../Saccade Scenario.unity" becomes "Saccade". A key without
                 // "Scenario" gives a negative length and throws.
-                var key = l.First().PrimaryKey;
+                var key = locations.First().PrimaryKey;
                 var lastSlashIndex = key.LastIndexOf("/", StringComparison.Ordinal) + 1;
                 var scenarioIndex = key.LastIndexOf("Scenario", StringComparison.Ordinal);
                 // Add throws if two scenes map to the same name.
@@ -97,12 +97,12 @@ namespace Tobii.Focus.Training {
         private async Task WithCancellationToken(Func<CancellationToken, Task> fn) {
             // Starting a new operation cancels any running one. The old source is disposed by its
             // own using block.
-            _cancellationToken?.Cancel();
-            using (_cancellationToken = new CancellationTokenSource()) {
-                await fn(_cancellationToken.Token);
+            _cancellationTokenSource?.Cancel();
+            using (_cancellationTokenSource = new CancellationTokenSource()) {
+                await fn(_cancellationTokenSource.Token);
             }
 
-            _cancellationToken = null;
+            _cancellationTokenSource = null;
 
             // The this != null check uses Unity's destroyed-object check, which skips view updates
             // after teardown.
@@ -162,8 +162,8 @@ namespace Tobii.Focus.Training {
 
         private void OnAbortRequested() {
             // Only reachable while an operation runs, because the Abort button is shown only then.
-            // Otherwise _cancellationToken is null.
-            _cancellationToken.Cancel();
+            // Otherwise _cancellationTokenSource is null.
+            _cancellationTokenSource.Cancel();
         }
 
         private void ResetView() {
@@ -173,9 +173,9 @@ namespace Tobii.Focus.Training {
         }
 
         private void OnDestroy() {
-            _cancellationToken?.Cancel();
-            _cancellationToken?.Dispose();
-            _cancellationToken = null;
+            _cancellationTokenSource?.Cancel();
+            _cancellationTokenSource?.Dispose();
+            _cancellationTokenSource = null;
         }
     }
 }
