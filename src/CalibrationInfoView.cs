@@ -86,18 +86,18 @@ public class CalibrationInfoView : MonoBehaviour
             var point = calibrationData.stimulus_points[i];
             // Stream Engine coordinates are mapped into Unity space before use as a position local
             // to the camera.
-            var pointTransform = StreamEngineDataMapper.GetUnityPositionFrom(point.point_xyz);
-            var pointTransformNormalized = pointTransform.normalized;
+            var pointPosition = StreamEngineDataMapper.GetUnityPositionFrom(point.point_xyz);
+            var pointDirection = pointPosition.normalized;
 
             // Disc diameter is twice the tangent of the angle, precision times N plus bias, times
             // the point's distance. For example, 0.01 rad at 2 m gives about 0.04 m.
-            var stdDev1Scale = 2f * Mathf.Tan(point.left_precision + point.left_bias) * pointTransform.magnitude;
-            var stdDev2Scale = 2f * Mathf.Tan(2 * point.left_precision + point.left_bias) * pointTransform.magnitude;
-            var stdDev3Scale = 2f * Mathf.Tan(3 * point.left_precision + point.left_bias) * pointTransform.magnitude;
+            var stdDev1Scale = 2f * Mathf.Tan(point.left_precision + point.left_bias) * pointPosition.magnitude;
+            var stdDev2Scale = 2f * Mathf.Tan(2 * point.left_precision + point.left_bias) * pointPosition.magnitude;
+            var stdDev3Scale = 2f * Mathf.Tan(3 * point.left_precision + point.left_bias) * pointPosition.magnitude;
 
             var calibratedPoint = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             calibratedPoint.transform.SetParent(hmd, false);
-            calibratedPoint.transform.localPosition = pointTransform;
+            calibratedPoint.transform.localPosition = pointPosition;
             // Z scale is 0.001 so each sphere renders as a flat disc facing the camera after
             // LookAt.
             calibratedPoint.transform.localScale = new Vector3(stdDev1Scale, stdDev1Scale, 0.001f);
@@ -108,14 +108,14 @@ public class CalibrationInfoView : MonoBehaviour
             calibratedPoint2.transform.SetParent(hmd, false);
             // Each wider disc is pushed 1 mm further out along the view ray so the narrower one
             // stays in front and visible instead of z-fighting.
-            calibratedPoint2.transform.localPosition = pointTransform + pointTransformNormalized * 0.001f;
+            calibratedPoint2.transform.localPosition = pointPosition + pointDirection * 0.001f;
             calibratedPoint2.transform.localScale = new Vector3(stdDev2Scale, stdDev2Scale, 0.001f);
             calibratedPoint2.transform.LookAt(hmd);
             calibratedPoint2.GetComponent<MeshRenderer>().material = stdDev2Material;
 
             var calibratedPoint3 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             calibratedPoint3.transform.SetParent(hmd, false);
-            calibratedPoint3.transform.localPosition = pointTransform + pointTransformNormalized * 0.002f;
+            calibratedPoint3.transform.localPosition = pointPosition + pointDirection * 0.002f;
             calibratedPoint3.transform.localScale = new Vector3(stdDev3Scale, stdDev3Scale, 0.001f);
             calibratedPoint3.transform.LookAt(hmd);
             calibratedPoint3.GetComponent<MeshRenderer>().material = stdDev3Material;
@@ -128,7 +128,7 @@ public class CalibrationInfoView : MonoBehaviour
     /// </summary>
     private void Calibrate()
     {
-        var win = new Vector3(0f, 0f, 2000);
+        var target = new Vector3(0f, 0f, 2000);
         var deviceHandle = ConfigHelper.GetDeviceHandle();
 
         Debug.Log($"Starting calibration");
@@ -136,7 +136,7 @@ public class CalibrationInfoView : MonoBehaviour
         // Clear runs after start, so only data from this run feeds the new model.
         Interop.tobii_calibration_clear(deviceHandle);
 
-        if (Interop.tobii_calibration_collect_data_3d(deviceHandle, win.x, win.y, win.z) != tobii_error_t.TOBII_ERROR_NO_ERROR)
+        if (Interop.tobii_calibration_collect_data_3d(deviceHandle, target.x, target.y, target.z) != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError($"Failed to collect data");
             Interop.tobii_calibration_stop(deviceHandle);

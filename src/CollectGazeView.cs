@@ -108,12 +108,11 @@ public class CollectGazeView : MonoBehaviour
         var theta  = calibrationPattern[_currentPointIndex].angularOffsetAroundCenter;
         var phi    = r * Mathf.Cos(theta    * Mathf.Deg2Rad);
         var psi    = r * Mathf.Sin(theta    * Mathf.Deg2Rad);
-        var target = Quaternion.Euler(new Vector3(-psi, phi, 0));
+        var targetRotation = Quaternion.Euler(new Vector3(-psi, phi, 0));
 
         // Move point to next position.
         var elapsedTime      = 0f;
         var startRotation    = _calibrationPointPivot.transform.localRotation;
-        var targetRotation   = target;
         var totalRotationAngle = Quaternion.Angle(startRotation, targetRotation);
         // Duration scales with the arc angle, so 10° at 5°/s takes 2 s. If the target equals the
         // current rotation, totalTime is 0 and the loop is skipped.

@@ -19,9 +19,8 @@ public class StimulusView : MonoBehaviour
     private void Awake()
     {
         _label = GetComponentInChildren<TMP_Text>();
-        var spheteMeshRenderer = transform.Find("Sphere");
-        _sphereTransform = spheteMeshRenderer.transform;
-        _sphereMaterial = spheteMeshRenderer.GetComponent<MeshRenderer>().material;
+        _sphereTransform = transform.Find("Sphere");
+        _sphereMaterial = _sphereTransform.GetComponent<MeshRenderer>().material;
     }
 
     public void SetData(GazeOnStimulus data)
@@ -126,23 +125,23 @@ public class StimulusView : MonoBehaviour
         // angle. A percentile small enough that the index is 0 reads the smallest.
         var gazeRays = _data.GazeRays.Where(x => x.IsValid).ToList();
         var percentileIndex = (int)(gazeRays.Count * (percentile / 100f));
-        var data = new List<float>();
+        var angles = new List<float>();
 
         foreach (var gazeRay in gazeRays)
         {
             var angle = Vector3.Angle(_data.StimulusPosition - gazeRay.Origin, gazeRay.Direction);
-            data.Add(angle);
+            angles.Add(angle);
         }
 
-        data.Sort();
+        angles.Sort();
         // Without valid samples there is no radius to show.
-        if (data.Count == 0)
+        if (angles.Count == 0)
         {
             _label.text = "NOT VALID";
             _sphereMaterial.color = Color.red;
             return;
         }
-        var radius = data[Mathf.Max(percentileIndex, 1) - 1];
+        var radius = angles[Mathf.Max(percentileIndex, 1) - 1];
 
         var sphereRadiusUnits = Mathf.Tan(radius * Mathf.Deg2Rad) * transform.position.magnitude;
         var scale = _sphereTransform.localScale;

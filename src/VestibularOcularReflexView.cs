@@ -34,7 +34,7 @@ public class VestibularOcularReflexView : MonoBehaviour
     {
         if (ControllerManager.Instance.AnyTriggerPressed())
         {
-            // Next() is not shown; the cycling assumes it wraps through all three values.
+            // Next() wraps, so the cycling goes through all three values.
             _currentSpace = _currentSpace.Next();
             SetSpaceText();
         }
@@ -46,8 +46,8 @@ public class VestibularOcularReflexView : MonoBehaviour
             case GazeSpace.FusedWithXFramesAgo:
                 // A provider that is not a TobiiProvider gives null here and throws on the next
                 // line.
-                var l2w = TobiiXR.Internal.Provider as TobiiProvider;
-                var m = l2w.GetLocalToWorldMatrix();
+                var tobiiProvider = TobiiXR.Internal.Provider as TobiiProvider;
+                var m = tobiiProvider.GetLocalToWorldMatrix();
                 // This branch uses the full MultiplyPoint while the others use MultiplyPoint3x4;
                 // the results match for affine matrices.
                 gazeStart = m.MultiplyPoint(advancedData.GazeRay.Origin);
